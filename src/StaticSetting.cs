@@ -1,0 +1,5 @@
+public static class StaticSetting
+{
+ // The level select scene.
+ public static string selectLevelName = "SelectLevel";
+}

@@ -1,0 +1,69 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class StartMenuTests
+{
+	[Fact]
+	public void J1_FirstStartMakesTheUserIdLaterStartsKeepIt()
+	{
+		string data = Temp.Dir();
+		Player player = new Player(data);
+		PlayerPrefs.SetInt("levelOnlinePlay", 1);
+		LevelCreator.TestLevelStart.testLevel = true;
+		Assert.Contains("Create User UID", player.Run("load StartMenu"));
+		string uid = PlayerPrefs.GetString("useruid");
+		Assert.Equal(0, PlayerPrefs.GetInt("levelOnlinePlay"));
+		Assert.False(LevelCreator.TestLevelStart.testLevel);
+		player.Run("quit");
+
+		Assert.Contains("User UID: " + uid, new Player(data).Run("load StartMenu"));
+		Assert.Equal(uid, PlayerPrefs.GetString("useruid"));
+	}
+
+	[Fact]
+	public void J2_MenuButtonsLoadTheirScenesAndOpenTheStore()
+	{
+		Player player = new Player(Temp.Dir());
+		player.Run("load StartMenu");
+		Assert.Contains("loaded scene " + StaticSetting.selectLevelName, player.Run("click Play Now"));
+		player.Run("load StartMenu");
+		Assert.Contains("loaded scene UsersMaps", player.Run("click User's Maps"));
+		player.Run("load StartMenu");
+		Assert.Contains("open URL https://play.google.com/", player.Run("click More Apps"));
+	}
+
+	[Fact]
+	public void J3_SoundButtonFlipsTheSavedPrefAndItsTexture()
+	{
+		string data = Temp.Dir();
+		Player player = new Player(data);
+		player.Run("load StartMenu");
+		Assert.Contains("button \"texSound1\"", player.Run("click texSound0"));
+		Assert.Contains("sound\ti\t0", File.ReadAllText(Path.Combine(data, "prefs.txt")));
+		Assert.Contains("button \"texSound0\"", player.Run("click texSound1"));
+		Assert.Equal(1, PlayerPrefs.GetInt("sound"));
+	}
+
+	[Fact]
+	public void J4_FacebookOpensTheAppPageThenTheWebPageUnlessPaused()
+	{
+		Player player = new Player(Temp.Dir());
+		player.Run("load StartMenu");
+		Assert.Contains("open URL fb://", player.Run("click texFacebook"));
+		Assert.Contains("open URL https://www.facebook.com/", player.Run("wait 1"));
+
+		player.Run("click texFacebook");
+		player.Run("pause");
+		Assert.DoesNotContain("open URL", player.Run("wait 2"));
+	}
+
+	[Fact]
+	public void J5_TapOnTheStartButtonLoadsTheLevelSelectElsewhereNothing()
+	{
+		Player player = new Player(Temp.Dir());
+		player.Run("load StartMenu");
+		Assert.DoesNotContain("loaded scene", player.Run("tap 100 100"));
+		Assert.Contains("loaded scene " + StaticSetting.selectLevelName, player.Run("tap 540 660"));
+	}
+}
