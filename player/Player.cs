@@ -184,7 +184,7 @@ public class Player
 		{
 			text += go.name + " [" + go.tag + "] " + go.transform.position + " y=" + go.transform.rotation.eulerAngles.y;
 			foreach (Component b in go.Components.Where(b => b is MonoBehaviour || b is Renderer))
-				text += "\n  " + b.GetType().Name + ": " + string.Join(", ", b.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance)
+				text += "\n  " + b.GetType().Name + ": " + string.Join(", ", b.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance).Where(f => f.DeclaringType != typeof(Component))
 					.Select(f => f.Name + "=" + Format(f.GetValue(b))));
 			text += "\n";
 		}

@@ -12,3 +12,15 @@ static class Temp
 		return Path.Combine(Path.GetTempPath(), "rabbit-tests", Guid.NewGuid().ToString());
 	}
 }
+
+static class PlayerExtensions
+{
+	/// <summary>Runs the commands, one a line, and gives what the last one printed.</summary>
+	public static string Do(this Player player, string commands)
+	{
+		string output = null;
+		foreach (string line in commands.Split('\n'))
+			output = player.Run(line);
+		return output;
+	}
+}

@@ -321,7 +321,7 @@ namespace LevelCreator
 			SimpleJSON.JSONNode data = SimpleJSON.JSONNode.LoadFromFile(Utils.Path(fname));
 			count = data["count"].AsInt;
 			mapName = (string)data["mapName"];
-			int _lastId = data["lastId"].AsInt;
+			int _lastId = data["lastID"].AsInt;
 			
 			author = (string)data["author"];
 			mapID = (string)data["mapID"];
@@ -381,7 +381,7 @@ namespace LevelCreator
 				item.currentId = node["cid"].AsInt;
 				objGo.name = item.Name;
 				
-				item.currentId = _lastId;
+				lastId = _lastId;
 
 			}
 		}
@@ -678,7 +678,6 @@ namespace LevelCreator
 			moves++;
 				
 			currentPosX -= 2;
-			cursorTarget.x = currentPosX;
 			buttonPress = true;
 			
 			repButtonDown = 0;
@@ -686,6 +685,7 @@ namespace LevelCreator
 			if(currentPosX < -100) {
 				currentPosX = -100;
 			}
+			cursorTarget.x = currentPosX;
 		}
 		
 		void MoveLeft() {
@@ -694,13 +694,13 @@ namespace LevelCreator
 			buttonPress = true;
 			
 			currentPosZ += 2;
-			cursorTarget.z = currentPosZ;
 			
 			repButtonLeft = 0;
 			
 			if(currentPosZ > 100) {
 				currentPosZ = 100;
 			}
+			cursorTarget.z = currentPosZ;
 
 		}
 		
@@ -708,7 +708,6 @@ namespace LevelCreator
 			moves++;
 			
 			currentPosZ -= 2;
-			cursorTarget.z = currentPosZ;
 			buttonPress = true;
 			
 			repButtonRight = 0;
@@ -716,6 +715,7 @@ namespace LevelCreator
 			if(currentPosZ < -100) {
 				currentPosZ = -100;
 			}
+			cursorTarget.z = currentPosZ;
 
 		}
 		
@@ -723,7 +723,6 @@ namespace LevelCreator
 			moves++;
 			
 			currentPosX += 2;
-			cursorTarget.x = currentPosX;
 			buttonPress = true;
 			
 			repButtonUp = 0;
@@ -731,6 +730,7 @@ namespace LevelCreator
 			if(currentPosX > 100) {
 				currentPosX = 100;
 			}
+			cursorTarget.x = currentPosX;
 		}
 		
 		private void LoadObject(string name) {
