@@ -845,8 +845,9 @@ public class OnlineMaps : MonoBehaviour {
 					int rID = rootNode["rid"].AsInt;
 					
 					// Remove and then add makes sure downloadList holds currentItem exactly once,
-					// carrying the new rateID and myrate before both files are saved.
-					downloadList.Remove (currentItem);
+					// carrying the new rateID and myrate before both files are saved. The entry read
+					// from downloadedmaps.bin is another object than the server's row, so it goes by id.
+					downloadList.RemoveAll (it => it.id == currentItem.id);
 					currentItem.rateID = rID;
 					Debug.Log("currentItem.rateID:" + currentItem.rateID);
 					currentItem.myrate = selectedRate;
