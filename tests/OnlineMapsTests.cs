@@ -37,6 +37,28 @@ public class OnlineMapsTests
 	}
 
 	[Fact]
+	public void Publish_WithoutAServerShowsUnknownErrorAndKeepsTheWindow()
+	{
+		string data = Temp.Dir();
+		Player p = new Player(data, "http://127.0.0.1:1/");
+		p.Do("load LevelEditor\nclick imgMenu0\nclick Test Map");
+		File.WriteAllText(Path.Combine(data, "test.json"), File.ReadAllText(Path.Combine(data, "test.json")).Replace("\"tested\":\"false\"", "\"tested\":\"true\""));
+		Assert.Contains("Unknown Error!", p.Do("load LevelEditor\nclick imgMenu0\nclick Publish\nclick Publish"));
+	}
+
+	[Fact]
+	public void Download_RefusesAFileNameOutsideTheDataFolder()
+	{
+		using (Online o = new Online())
+		{
+			o.Upload("Evil", mapID: "../evil");
+			o.player.Do("load OnlineMaps\nclick Evil\nclick Download");
+			Assert.False(File.Exists(Path.Combine(o.data, "..", "evil.map")));
+			Assert.Equal(0, JSONNode.Parse(o.File("downloadedmaps.bin"))["data"].Count);
+		}
+	}
+
+	[Fact]
 	public void J15_ListPagesByHundredSortsAndSaysErrorWithoutAServer()
 	{
 		using (Online o = new Online())
