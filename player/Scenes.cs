@@ -104,8 +104,9 @@ public static class Scenes
 		Box("LockRed", "lock", new Vector3(30, 0, 0));
 		Box("stone", "RotateStone", new Vector3(40, 0, 0)).AddComponent<RotateStone>();
 		GameObject platform = Box("platform", "Untagged", new Vector3(50, 0, 0));
-		new GameObject("Plane").transform.parent = platform.transform;
-		GameObject.Find("Plane").AddComponent<Renderer>();
+		GameObject plane = new GameObject("Plane");
+		plane.transform.parent = platform.transform;
+		plane.AddComponent<Renderer>();
 		platform.AddComponent<Platform>();
 		GameObject star = Box("Star", "Untagged", new Vector3(60, 0, 0));
 		new GameObject("star").transform.parent = star.transform;

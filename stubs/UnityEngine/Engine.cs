@@ -195,10 +195,11 @@ namespace UnityEngine
 		static void Physics()
 		{
 			List<Collider> all = objects.SelectMany(o => o.components.OfType<Collider>()).ToList();
-			foreach (Collider a in all)
-				foreach (Collider b in all)
+			for (int i = 0; i < all.Count; i++)
+				for (int j = i + 1; j < all.Count; j++)
 				{
-					if (a == b || !(a.isTrigger || b.isTrigger) || all.IndexOf(a) > all.IndexOf(b))
+					Collider a = all[i], b = all[j];
+					if (!(a.isTrigger || b.isTrigger))
 						continue;
 					bool was = touching.Contains((a, b)), now = a.gameObject.inScene && b.gameObject.inScene && a.Overlaps(b);
 					if (now && !was)
