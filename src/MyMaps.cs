@@ -86,6 +86,7 @@ public class MyMaps : MonoBehaviour
 					item.author = (string)js["author"];
 					item.date = (string)js["date"];
 					item.update = (string)js["update"];
+					item.version = js["version"].AsInt;
 					item.myrate = js["myrate"].AsInt;
 					item.rateID = js["rateID"].AsInt;
 					downloadList.Add(item);

@@ -139,6 +139,7 @@ public class OnlineMaps : MonoBehaviour {
 					map.author = item["author"];
 					map.date = item["date"];
 					map.update = item["update"];
+					map.version = item["version"].AsInt;
 					map.myrate = item["myrate"].AsInt;
 					map.rateID = item["rateID"].AsInt;
 					downloadList.Add (map);

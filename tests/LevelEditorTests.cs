@@ -43,9 +43,12 @@ public class LevelEditorTests
 	[Fact]
 	public void J8_PlaceReplacesDeleteKeepsStartAndFinishRotateTurnsAQuarter()
 	{
-		player.Do("click Tree\nclick Tree#2\nclick trawa\nclick trawa#2");
+		player.Do("click Tree\nclick Tree#2");
+		Assert.Equal(2, GameObject.Find("Tree").GetComponent<LevelCreator.GameObjectItem>().currentId);
+		player.Do("click trawa\nclick trawa#2");
 		Assert.Contains("Objekts Count: 3\nx: 0 y: 0\nObjekt: trawa", player.Run("click imgRotate0"));
 		GameObject trawa = GameObject.Find("trawa");
+		Assert.Equal(3, trawa.GetComponent<LevelCreator.GameObjectItem>().currentId);
 		Assert.Null(GameObject.Find("Tree"));
 		Assert.Equal(90, trawa.transform.rotation.eulerAngles.y);
 		player.Do("click imgRotate0\nclick imgRotate0\nclick imgRotate0");

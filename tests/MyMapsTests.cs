@@ -26,11 +26,13 @@ public class MyMapsTests
 		{
 			o.Upload("Alpha");
 			o.player.Do("load OnlineMaps\nclick Alpha\nclick Download\nload MyMaps");
-			Assert.Contains("Name: Alpha", o.player.Run("click Alpha"));
+			Assert.Contains("Name: Alpha\"\nlabel \"Version: 1\"", o.player.Run("click Alpha"));
 			Assert.Contains("My Rate: 2", o.player.Do("click Rate\nclick Rate 2\nclick Ok"));
 			Assert.Equal(2, JSONNode.Parse(o.File("myrates.bin"))["data"][0]["myrate"].AsInt);
 			o.player.Do("click Report\ntype 1 Title\nclick Send\ntype 2 Reason\nclick Send");
-			Assert.EndsWith("Title: Reason", Assert.Single(o.server.reports));
+			string report = Assert.Single(o.server.reports);
+			Assert.StartsWith("report on map 1 v1 ", report);
+			Assert.EndsWith("Title: Reason", report);
 			Assert.Contains("Show Map", o.player.Do("click Report\nkey Escape"));
 			Assert.Contains("My Maps", o.player.Run("key Escape"));
 			Assert.Contains("loaded scene levelOnlinePlay", o.player.Do("click Alpha\nclick Play"));

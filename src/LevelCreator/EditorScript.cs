@@ -472,7 +472,7 @@ namespace LevelCreator
 					Delete();
 					GameObject prefab = gameObjects[currentSelect];
 					UnityEngine.Object obj = Instantiate(prefab, cursor.transform.position, Quaternion.identity);
-					GameObjectItem item = prefab.GetComponent<GameObjectItem>();
+					GameObjectItem item = ((GameObject)obj).GetComponent<GameObjectItem>();
 					obj.name = item.Name;
 					item.currentId = lastId;
 					lastId++;
