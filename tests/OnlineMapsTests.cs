@@ -12,6 +12,13 @@ public class OnlineMapsTests
 		return Regex.Matches(screen, @"\(ListBoxItem\)").Count;
 	}
 
+	/// <summary>Marks the editor's test.json as won, as the test level (not among these scripts) would.</summary>
+	static void MarkTested(string data)
+	{
+		string file = Path.Combine(data, "test.json");
+		File.WriteAllText(file, File.ReadAllText(file).Replace("\"tested\":\"false\"", "\"tested\":\"true\""));
+	}
+
 	[Fact]
 	public void J14_PublishRefusesAnUntestedMapSendsATestedOneAndShowsTheServersErrors()
 	{
@@ -23,7 +30,7 @@ public class OnlineMapsTests
 			Assert.Equal(0, o.Count());
 
 			p.Do("click Cancel\nclick Test Map");
-			File.WriteAllText(Path.Combine(o.data, "test.json"), o.File("test.json").Replace("\"tested\":\"false\"", "\"tested\":\"true\""));
+			MarkTested(o.data);
 			p.Do("load LevelEditor\nclick imgMenu0\nclick Publish\ntype 1 First\ntype 2 Alice");
 			Assert.DoesNotContain("Publish Map", p.Run("click Publish"));
 			Assert.Equal(1, o.Count());
@@ -42,7 +49,7 @@ public class OnlineMapsTests
 		string data = Temp.Dir();
 		Player p = new Player(data, "http://127.0.0.1:1/");
 		p.Do("load LevelEditor\nclick imgMenu0\nclick Test Map");
-		File.WriteAllText(Path.Combine(data, "test.json"), File.ReadAllText(Path.Combine(data, "test.json")).Replace("\"tested\":\"false\"", "\"tested\":\"true\""));
+		MarkTested(data);
 		Assert.Contains("Unknown Error!", p.Do("load LevelEditor\nclick imgMenu0\nclick Publish\nclick Publish"));
 	}
 

@@ -87,7 +87,7 @@ namespace UnityEngine
 			return false;
 		}
 
-		static string Caption(Texture t)
+		internal static string Caption(Texture t)
 		{
 			return t == null ? "" : t.name;
 		}
@@ -143,7 +143,7 @@ namespace UnityEngine
 	{
 		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Control("button", text, null); }
 		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Control("button", text, style); }
-		public static bool Button(Texture image, params GUILayoutOption[] options) { return GUI.Control("button", image == null ? "" : image.name, null); }
+		public static bool Button(Texture image, params GUILayoutOption[] options) { return GUI.Control("button", GUI.Caption(image), null); }
 		public static void Label(string text, params GUILayoutOption[] options) { GUI.Control("label", text, null, false); }
 		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { GUI.Control("label", text, style, false); }
 		public static string TextField(string text, int maxLength, params GUILayoutOption[] options) { return GUI.Field("textfield", text, maxLength); }
