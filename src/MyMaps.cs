@@ -126,9 +126,9 @@ public class MyMaps : MonoBehaviour
 				SimpleJSON.JSONNode js = node["data"][i];
 				Item item = new Item();
 				item.id = js["id"].AsInt;
-				// The rate file's "myrate" value is read into item.rate here. It is only copied
-				// into a map's myrate below, when the ids match.
-				item.rate = js["myrate"].AsInt;
+				// The rate file's "myrate" value is copied into a map's myrate below, when the ids
+				// match.
+				item.myrate = js["myrate"].AsInt;
 				item.rateID = js["rateID"].AsInt;
 				rateList.Add(item);
 			}
@@ -140,7 +140,7 @@ public class MyMaps : MonoBehaviour
 				Item findItem = rateList.Find(it=>it.id==downloadList[i].id);
 				if (findItem != null) {
 					Debug.Log("findItem != null");
-					downloadList[i].myrate = findItem.rate;
+					downloadList[i].myrate = findItem.myrate;
 					downloadList[i].rateID = findItem.rateID;
 				}
 			}
@@ -161,6 +161,7 @@ public class MyMaps : MonoBehaviour
 			js["date"] = item.date;
 			js["update"] = item.update;
 			js["rate"].AsInt = item.rate;
+			js["myrate"].AsInt = item.myrate;
 			js["rateID"].AsInt = item.rateID;
 			js["version"].AsInt = item.version;
 			root["data"][-1] = js;
@@ -494,11 +495,11 @@ public class MyMaps : MonoBehaviour
 
 		GUILayout.Space(Gu.Dim(10));
 		GUILayout.BeginHorizontal();
-		// The style only shows when sending is not possible. The empty-field check is repeated at
-		// the click itself.
+		// The style only shows when sending is not possible. The empty-field and loading checks are
+		// repeated at the click itself.
 		GUIStyle style = (raportTitle==string.Empty || raportMesage==string.Empty || loading) ? GUI.skin.GetStyle("ButtonWait") : GUI.skin.GetStyle("button");
 		if (GUI.Button(new Rect(Gu.Center(-width-10), Gu.Bottom(height*1.25f)-CallAds.BANNER_HEIGHT, Gu.Dim(width), Gu.Dim(height)), (loading) ? "Wait..." : "Send", style)) {
-			if (raportTitle!=string.Empty && raportMesage!=string.Empty) {
+			if (raportTitle!=string.Empty && raportMesage!=string.Empty && !loading) {
 				string URL = PPUBLIC_URL + "report.php";
 				Debug.Log(URL);
 				WWWForm form = new WWWForm();

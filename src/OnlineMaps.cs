@@ -213,9 +213,8 @@ public class OnlineMaps : MonoBehaviour {
 		// throws and lands in the catch below, which sets loadingError.
 		JSONNode mapJSON = JSONNode.Parse(Utils.Base64Decode(map));
 		mapJSON.SaveToFile(Utils.Path (fname + ".map"));
-		// Uses the row that was opened in the list, so showMap must still point at currentItem's
-		// index when the download finishes.
-		list[showMap].downloads++;
+		// Counts the download on the opened map, which stays currentItem after Back.
+		currentItem.downloads++;
 		
 		// Matching is by filename, so re-downloading a map that is already listed adds no
 		// duplicate. Entries with a null name sort first.
@@ -268,6 +267,7 @@ public class OnlineMaps : MonoBehaviour {
 			mapJson["date"] = i.date;
 			mapJson["update"] = i.update;
 			mapJson["rate"].AsInt = i.rate;
+			mapJson["myrate"].AsInt = i.myrate;
 			mapJson["rateID"].AsInt = i.rateID;
 			mapJson["version"].AsInt = i.version;
 			dm["data"][-1] = mapJson;
@@ -587,10 +587,10 @@ public class OnlineMaps : MonoBehaviour {
 		GUILayout.BeginHorizontal ();
 		
 		// Send looks disabled while a field is empty or a request is running. The click check
-		// below tests only the fields.
+		// below tests the same.
 		GUIStyle buttonStyle = GUI.skin.GetStyle((raportTitle == string.Empty || raportMesage == string.Empty || loading == true )? "ButtonWait" : "button");
 		
-		if(GUI.Button (new Rect( Gu.Center(-width - 10), Gu.Bottom(height*1.25F) - CallAds.BANNER_HEIGHT, Gu.Dim(width), Gu.Dim (height)), (loading) ?  "Wait..." : "Send", buttonStyle) && raportTitle != string.Empty && raportMesage != string.Empty)
+		if(GUI.Button (new Rect( Gu.Center(-width - 10), Gu.Bottom(height*1.25F) - CallAds.BANNER_HEIGHT, Gu.Dim(width), Gu.Dim (height)), (loading) ?  "Wait..." : "Send", buttonStyle) && raportTitle != string.Empty && raportMesage != string.Empty && loading == false)
 		{
 			
 			string myUrl = PPUBLIC_URL + "report.php";
@@ -652,10 +652,11 @@ public class OnlineMaps : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// The old page is cleared first so its rows do not remain while the new page loads.
+	/// The old page and its error are cleared first so they do not remain while the new page loads.
 	/// </summary>
 	void Reload(){
 		list.Clear();
+		loadingError = false;
 		
 		string myUrl = PPUBLIC_URL + "mapList.php";
 		WWWForm form = new WWWForm();
@@ -771,6 +772,10 @@ public class OnlineMaps : MonoBehaviour {
 					
 					SaveMap(currentItem.filename, rootNode["map"]);
 				}
+				else{
+					loadingError = true;
+					downloading = false;
+				}
 	        }
 	        else
 	        {
@@ -816,6 +821,7 @@ public class OnlineMaps : MonoBehaviour {
 	        {
 	        	Debug.Log("WWW Error: "+ www.error);
 				loadingError = true;
+				loading = false;
 				loadMenu = LOAD_MENU.SHOW_MAP;
 	        }    
 		}
@@ -913,12 +919,15 @@ public class OnlineMaps : MonoBehaviour {
 			}
 			catch(Exception e){
 				print("Exception: " + e);
+				loadingError = true;
+				loading = false;
 			}
         }
         else
         {
         	Debug.Log("WWW Error: "+ www.error);
 			loadingError = true;
+			loading = false;
         }    
     }
 }

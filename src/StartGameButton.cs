@@ -9,7 +9,7 @@ public class StartGameButton : MonoBehaviour
   coll = this.gameObject.GetComponent<Collider>();
  }
 
- void FixedUpdate()
+ void Update()
  {
   if (Input.GetMouseButtonUp(0))
   {
@@ -39,7 +39,7 @@ public class StartGameButton : MonoBehaviour
    if (coll.Raycast(tap, out hit, 100.0f))
    {
     Touch t = Input.touches[0];
-    if (t.phase == TouchPhase.Began && t.phase == TouchPhase.Ended)
+    if (t.phase == TouchPhase.Ended)
     {
      _OnMouseDown();
     }

@@ -91,6 +91,7 @@ public class StartMenu : MonoBehaviour
  private IEnumerator OpenFacebookPage()
  {
   // Tries the app link first; if no pause is seen within one second, the web page opens instead.
+  leftApp = false;
   Application.OpenURL("fb://page/000000000000000");
   yield return new WaitForSeconds(1);
   if (leftApp)

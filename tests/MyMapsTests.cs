@@ -16,6 +16,8 @@ public class MyMapsTests
 			string screen = o.player.Run("load MyMaps");
 			Assert.Contains("button \"Alpha\" (ListBoxItem)\nbutton \"Beta\" (ListBoxItem)", screen);
 			Assert.Contains("My Rate: 4", o.player.Run("click Alpha"));
+			o.player.Do("click Back\nclick Beta\nclick Rate\nclick Rate 2\nclick Ok");
+			Assert.Contains("My Rate: 4", o.player.Do("load MyMaps\nclick Alpha"));
 		}
 	}
 

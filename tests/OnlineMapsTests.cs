@@ -79,8 +79,16 @@ public class OnlineMapsTests
 			Assert.Equal(100, Rows(o.player.Run("click Prev")));
 			screen = o.player.Do("click Sort\nclick Name Up\nclick Ok");
 			Assert.StartsWith("button \"Map000\"", screen.Substring(screen.IndexOf("button")));
+
+			o.server.Stop();
+			Assert.Contains("label \"Error\"", o.player.Do("click Sort\nclick Ok"));
+			MapServer again = new MapServer(new System.Uri(o.url).Port);
+			Assert.DoesNotContain("Error", o.player.Do("click Sort\nclick Ok"));
+			again.Stop();
 		}
-		Assert.Contains("label \"Error\"", new Player(Temp.Dir(), "http://127.0.0.1:1/").Run("load OnlineMaps"));
+		string offline = new Player(Temp.Dir(), "http://127.0.0.1:1/").Run("load OnlineMaps");
+		Assert.Contains("label \"Error\"", offline);
+		Assert.DoesNotContain("Loading...", offline);
 	}
 
 	[Fact]
@@ -149,6 +157,11 @@ public class OnlineMapsTests
 			Assert.Empty(o.server.reports);
 			Assert.Contains("Show Map", o.player.Do("type 2 It can't be won, ok?\nclick Send"));
 			Assert.EndsWith("Bad map: It can't be won, ok?", Assert.Single(o.server.reports));
+
+			o.server.Stop();
+			string screen = o.player.Do("click Report\nclick Send");
+			Assert.Contains("Show Map", screen);
+			Assert.DoesNotContain("Loading...", screen);
 		}
 	}
 

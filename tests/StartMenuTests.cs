@@ -56,6 +56,10 @@ public class StartMenuTests
 		player.Run("click texFacebook");
 		player.Run("pause");
 		Assert.DoesNotContain("open URL", player.Run("wait 2"));
+
+		player.Run("pause");
+		player.Run("click texFacebook");
+		Assert.Contains("open URL https://www.facebook.com/", player.Run("wait 1"));
 	}
 
 	[Fact]
@@ -65,5 +69,9 @@ public class StartMenuTests
 		player.Run("load StartMenu");
 		Assert.DoesNotContain("loaded scene", player.Run("tap 100 100"));
 		Assert.Contains("loaded scene " + StaticSetting.selectLevelName, player.Run("tap 540 660"));
+
+		player.Run("load StartMenu");
+		Input.touches = new[] { new Touch { position = new Vector2(540, 660), phase = TouchPhase.Ended } };
+		Assert.Contains("loaded scene " + StaticSetting.selectLevelName, player.Run("wait 0.02"));
 	}
 }
