@@ -225,7 +225,7 @@ public class MyMaps : MonoBehaviour
 		}
 
 		//Custom messagebox.
-		if (____messageBoxShow) {
+		if (messageBoxShow) {
 			// Register the window.
 			Rect rect = new Rect(Gu.Center(-500), Gu.Middle(-200), Gu.Dim(500*2), Gu.Dim(200*2));
 			rect = GUI.Window(1, rect, DoMessageBox, "MessageBox", GUI.skin.GetStyle("window"));
@@ -259,7 +259,7 @@ public class MyMaps : MonoBehaviour
 
 		GUILayout.BeginHorizontal();
 		if (GUI.Button(new Rect(Gu.Left(25), Gu.Bottom(130)-CallAds.BANNER_HEIGHT, Gu.Dim(buttonWidth), Gu.Dim(105)), "Back")) {
-			if (!____messageBoxShow) {
+			if (!messageBoxShow) {
 				// -1 means no map is chosen, and the action buttons below are then not drawn.
 				showMap = -1;
 				loadMenu = LOAD_MENU.MY_MAPS;
@@ -274,7 +274,7 @@ public class MyMaps : MonoBehaviour
 			// the shown item's stamp. Report and Delete stay visible either way.
 			if (!item.update.Equals(currentItem.update)) {
 				if (GUILayout.Button("Update", GUILayout.Width(Gu.Dim(350)), GUILayout.Height(Gu.Dim(105)))) {
-					if (!____messageBoxShow) {
+					if (!messageBoxShow) {
 						downloadList.Remove(item);
 						downloadList.Add(currentItem);
 						
@@ -287,7 +287,7 @@ public class MyMaps : MonoBehaviour
 						WWW www = new WWW(URL, form);
 					}
 				}
-			} else if (GUILayout.Button("Play", GUILayout.Width(Gu.Dim(350)), GUILayout.Height(Gu.Dim(105))) && !____messageBoxShow) {
+			} else if (GUILayout.Button("Play", GUILayout.Width(Gu.Dim(350)), GUILayout.Height(Gu.Dim(105))) && !messageBoxShow) {
 				// These prefs tell the play scene which file to load and where to return
 				// afterwards.
 				PlayerPrefs.SetString("onlineMapPlay", item.filename + ".map");
@@ -296,7 +296,7 @@ public class MyMaps : MonoBehaviour
 				PlayerPrefs.SetInt("levelOnlinePlay", 1);
 				PlayerPrefs.SetString("LevelName", item.name);
 				Application.LoadLevel("levelOnlinePlay");
-			} else if (GUILayout.Button("Rate", GUILayout.Width(Gu.Dim(350)), GUILayout.Height(Gu.Dim(105))) && !____messageBoxShow) {
+			} else if (GUILayout.Button("Rate", GUILayout.Width(Gu.Dim(350)), GUILayout.Height(Gu.Dim(105))) && !messageBoxShow) {
 				selectedRate = currentItem.myrate;
 				for (int i=0; i < rates.Length; i++) {
 					rates[i] = false;
@@ -312,7 +312,7 @@ public class MyMaps : MonoBehaviour
 			}
 
 			if (GUILayout.Button("Report", GUILayout.Width(Gu.Dim(350)), GUILayout.Height(Gu.Dim(105)))) {
-				if (!____messageBoxShow) {
+				if (!messageBoxShow) {
 					loadMenu = LOAD_MENU.REPORT;
 				}
 			}
@@ -335,17 +335,17 @@ public class MyMaps : MonoBehaviour
 					SaveMapList();
 					System.IO.File.Delete(Utils.Path(item.filename + ".map"));
 					doDelete = false;
-					____messageBoxShow = false;
+					messageBoxShow = false;
 					GUI.FocusWindow(0);
 					// Clearing the stored answer keeps the next dialog from confirming immediately
 					// with this old result.
-					___messageBoxRet = MESSAGEBOX.UNCKNOW;
+					messageBoxRet = MESSAGEBOX.UNCKNOW;
 				}
 				if (ret == MESSAGEBOX.CANCEL) {
 					doDelete = false;
-					____messageBoxShow = false;
+					messageBoxShow = false;
 					GUI.FocusWindow(0);
-					___messageBoxRet = MESSAGEBOX.UNCKNOW;
+					messageBoxRet = MESSAGEBOX.UNCKNOW;
 				}
 			}
 		}
@@ -626,35 +626,35 @@ public class MyMaps : MonoBehaviour
 		}
 	}
 
-	bool ____messageBoxShow = false;
-	string ___message = string.Empty;
+	bool messageBoxShow = false;
+	string message = string.Empty;
 	enum MESSAGEBOX
 	{
 		OK,
 		CANCEL,
 		UNCKNOW,
 	}
-	MESSAGEBOX ___messageBoxRet = MESSAGEBOX.UNCKNOW;
+	MESSAGEBOX messageBoxRet = MESSAGEBOX.UNCKNOW;
 
 	void DoMessageBox(int id)
 	{
 		GUI.BringWindowToFront(id);
 		GUILayout.BeginVertical(GUI.skin.GetStyle("Box"));
-		GUILayout.Label(___message);
+		GUILayout.Label(message);
 		GUILayout.EndVertical();
 
 		GUILayout.BeginHorizontal();
 		// The answer is reset on every draw of the box. Only a press in this pass leaves OK or
 		// CANCEL behind.
-		___messageBoxRet = MESSAGEBOX.UNCKNOW;
+		messageBoxRet = MESSAGEBOX.UNCKNOW;
 		if (GUILayout.Button("Ok", GUILayout.Width(Gu.Dim(buttonWidth)), GUILayout.Height(Gu.Dim(105)))) {
-			___messageBoxRet = MESSAGEBOX.OK;
-			____messageBoxShow = false;
+			messageBoxRet = MESSAGEBOX.OK;
+			messageBoxShow = false;
 			Debug.Log("Press OK");
 		}
 		if (GUILayout.Button("Cancel", GUILayout.Width(Gu.Dim(buttonWidth)), GUILayout.Height(Gu.Dim(105)))) {
-			___messageBoxRet = MESSAGEBOX.CANCEL;
-			____messageBoxShow = false;
+			messageBoxRet = MESSAGEBOX.CANCEL;
+			messageBoxShow = false;
 			Debug.Log("Press CANCEL");
 		}
 		GUILayout.EndHorizontal();
@@ -666,8 +666,8 @@ public class MyMaps : MonoBehaviour
 	/// </summary>
 	private MESSAGEBOX ShowMessage(string Text)
 	{
-		___message = Text;
-		____messageBoxShow = true;
-		return ___messageBoxRet;
+		message = Text;
+		messageBoxShow = true;
+		return messageBoxRet;
 	}
 }

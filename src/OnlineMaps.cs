@@ -90,9 +90,9 @@ public class OnlineMaps : MonoBehaviour {
 	public int guiHeight = 300;
 	
 	// MESSAGE BOX VARIABLE
-	private string ___message = string.Empty;
-	private MESSAGEBOX ___messageBoxRet = MESSAGEBOX.UNCKNOW;
-	private bool ____messageBoxShow = false;
+	private string message = string.Empty;
+	private MESSAGEBOX messageBoxRet = MESSAGEBOX.UNCKNOW;
+	private bool messageBoxShow = false;
 	// MESAGE BOX
 	static int INPAGE = 100;
 	
@@ -390,7 +390,7 @@ public class OnlineMaps : MonoBehaviour {
 		GUILayout.EndVertical();
 		GUILayout.Space (spaceCenter);
 		GUILayout.BeginHorizontal();
-		if(GUI.Button(new Rect( Gu.Left(25), Gu.Bottom(130) - CallAds.BANNER_HEIGHT, Gu.Dim(buttonWidth), Gu.Dim(105)), "Back") && ( ____messageBoxShow == false ) ){
+		if(GUI.Button(new Rect( Gu.Left(25), Gu.Bottom(130) - CallAds.BANNER_HEIGHT, Gu.Dim(buttonWidth), Gu.Dim(105)), "Back") && ( messageBoxShow == false ) ){
 			showMap = -1;
 			loadMenu = LOAD_MENU.ONLINE_MAPS;
 		}
@@ -404,7 +404,7 @@ public class OnlineMaps : MonoBehaviour {
 				// A changed update stamp from the server means the local copy is stale, so Update
 				// is offered instead of Play and Rate.
 				if( !findItem.update.Equals(currentItem.update)){
-					if(GUILayout.Button("Update", GUILayout.Width (Gu.Dim(350)), GUILayout.Height (Gu.Dim(105))) && ( ____messageBoxShow == false )){
+					if(GUILayout.Button("Update", GUILayout.Width (Gu.Dim(350)), GUILayout.Height (Gu.Dim(105))) && ( messageBoxShow == false )){
 						// The entry is swapped for currentItem before the request, so after
 						// SaveMap writes the list, the update stamps match and Play appears.
 						downloadList.Remove (findItem);
@@ -423,7 +423,7 @@ public class OnlineMaps : MonoBehaviour {
 					}
 				}
 				else{
-					if(GUILayout.Button("Play", GUILayout.Width (Gu.Dim(350)), GUILayout.Height (Gu.Dim(105))) && ( ____messageBoxShow == false )){
+					if(GUILayout.Button("Play", GUILayout.Width (Gu.Dim(350)), GUILayout.Height (Gu.Dim(105))) && ( messageBoxShow == false )){
 						// The play scene reads these keys, and backLevel and backItem let it
 						// return to this scene and this map.
 						PlayerPrefs.SetString("onlineMapPlay", findItem.filename + ".map");
@@ -433,7 +433,7 @@ public class OnlineMaps : MonoBehaviour {
 						PlayerPrefs.SetString("LevelName", findItem.name);
 						Application.LoadLevel("levelOnlinePlay");
 					}
-					else if(GUILayout.Button("Rate", GUILayout.Width (Gu.Dim(350)), GUILayout.Height (Gu.Dim(105))) && ( ____messageBoxShow == false )){
+					else if(GUILayout.Button("Rate", GUILayout.Width (Gu.Dim(350)), GUILayout.Height (Gu.Dim(105))) && ( messageBoxShow == false )){
 						selectedRate = currentItem.myrate;
 						for(int i = 0; i < rates.Length; i++) { rates[i] = false; }
 						// myrate 0 means the map was never rated, and no toggle is turned on.
@@ -442,7 +442,7 @@ public class OnlineMaps : MonoBehaviour {
 					}
 				}
 				
-				if(GUILayout.Button("Report", GUILayout.Width (Gu.Dim(350)), GUILayout.Height (Gu.Dim(105))) && ( ____messageBoxShow == false ) ){
+				if(GUILayout.Button("Report", GUILayout.Width (Gu.Dim(350)), GUILayout.Height (Gu.Dim(105))) && ( messageBoxShow == false ) ){
 					loadMenu = LOAD_MENU.REPORT;
 				}
 				if(GUILayout.Button("Delete", GUI.skin.GetStyle("ButtonDelete"), GUILayout.Width (Gu.Dim(350)), GUILayout.Height (Gu.Dim(105)))){
@@ -462,10 +462,10 @@ public class OnlineMaps : MonoBehaviour {
 						if(IsPlainFileName(findItem.filename)){
 							File.Delete (Utils.Path(findItem.filename + ".map"));
 						}
-						doDelete = false; ____messageBoxShow =  false;
-						GUI.FocusWindow(0); ___messageBoxRet = MESSAGEBOX.UNCKNOW;
+						doDelete = false; messageBoxShow =  false;
+						GUI.FocusWindow(0); messageBoxRet = MESSAGEBOX.UNCKNOW;
 					}
-					if(boxRet == MESSAGEBOX.CANCEL){ doDelete = false; ____messageBoxShow =  false; GUI.FocusWindow(0);  ___messageBoxRet = MESSAGEBOX.UNCKNOW;}
+					if(boxRet == MESSAGEBOX.CANCEL){ doDelete = false; messageBoxShow =  false; GUI.FocusWindow(0);  messageBoxRet = MESSAGEBOX.UNCKNOW;}
 				}
 			}
 			else{
@@ -710,7 +710,7 @@ public class OnlineMaps : MonoBehaviour {
 		}
 		
 		// Drawn after window 0 with id 1, so the message box sits on top of the main window.
-		if(____messageBoxShow){
+		if(messageBoxShow){
 			Rect rctMessages = new Rect( Gu.Center(-500), Gu.Middle(-200), Gu.Dim(1000), Gu.Dim(400));
 			rctMessages = GUI.Window( 1, rctMessages, DoMessageBox, "MessageBox", GUI.skin.GetStyle("window") );
 		}
@@ -720,18 +720,18 @@ public class OnlineMaps : MonoBehaviour {
 		// only by a click, so a non-UNCKNOW value survives only after the box has closed itself.
 		GUI.BringWindowToFront(id);
 		GUILayout.BeginVertical(GUI.skin.GetStyle("Box"));
-			GUILayout.Label(___message);
+			GUILayout.Label(message);
 		GUILayout.EndVertical();
 		GUILayout.BeginHorizontal();
-			___messageBoxRet = MESSAGEBOX.UNCKNOW;
+			messageBoxRet = MESSAGEBOX.UNCKNOW;
 			if(GUILayout.Button("Ok", GUILayout.Width (Gu.Dim(buttonWidth)), GUILayout.Height (Gu.Dim(105)))){
-				___messageBoxRet = MESSAGEBOX.OK;
-				____messageBoxShow = false;
+				messageBoxRet = MESSAGEBOX.OK;
+				messageBoxShow = false;
 				Debug.Log ("Press OK");
 			}
 			if(GUILayout.Button("Cancel", GUILayout.Width (Gu.Dim(buttonWidth)), GUILayout.Height (Gu.Dim(105)))){
-				___messageBoxRet = MESSAGEBOX.CANCEL;
-				____messageBoxShow = false;
+				messageBoxRet = MESSAGEBOX.CANCEL;
+				messageBoxShow = false;
 				Debug.Log ("Press CANCEL");
 			}
 		GUILayout.EndHorizontal();
@@ -740,13 +740,13 @@ public class OnlineMaps : MonoBehaviour {
 	/// <summary>
 	/// Returns the result stored on an earlier frame, never one from this call. The caller keeps
 	/// calling every frame, and after Ok or Cancel hides the box, the next call shows it again and
-	/// returns that answer. The caller must then reset ___messageBoxRet to UNCKNOW and clear its
+	/// returns that answer. The caller must then reset messageBoxRet to UNCKNOW and clear its
 	/// own flag, or the old answer is returned again.
 	/// </summary>
 	MESSAGEBOX ShowMessage(string Text){
-		___message = Text;
-		____messageBoxShow = true;
-		return ___messageBoxRet;
+		message = Text;
+		messageBoxShow = true;
+		return messageBoxRet;
 	}
 	
 	

@@ -734,11 +734,11 @@ namespace LevelCreator
 		}
 		
 		private void LoadObject(string name) {
-			gameObjects[____currentid] = (GameObject)Resources.Load("LevelCreator/GameObjects/"+name);
-			____currentid++;
+			gameObjects[loadedObjects] = (GameObject)Resources.Load("LevelCreator/GameObjects/"+name);
+			loadedObjects++;
 		}
 		
-		int ____currentid;
+		int loadedObjects;
 		
 		/// <summary>
 		/// The order of the LoadObject calls sets the palette order and the indexes that
