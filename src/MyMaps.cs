@@ -18,7 +18,7 @@ public class MyMaps : MonoBehaviour
 	/// <summary>
 	/// Integer division, so this starts at 3.
 	/// </summary>
-	int selected = (int)6 / 2;
+	int selected = 6 / 2;
 	int selectedRate = 0;
 	int showMap = -1;
 	int mapsCount = 0;
@@ -80,12 +80,12 @@ public class MyMaps : MonoBehaviour
 				for (int i=0; i<node["data"].Count; i++) {
 					SimpleJSON.JSONNode js = node["data"][i];
 					Item item = new Item();
-					item.name = (string)js["name"];
-					item.filename = (string)js["filename"];
+					item.name = js["name"];
+					item.filename = js["filename"];
 					item.id = js["id"].AsInt;
-					item.author = (string)js["author"];
-					item.date = (string)js["date"];
-					item.update = (string)js["update"];
+					item.author = js["author"];
+					item.date = js["date"];
+					item.update = js["update"];
 					item.version = js["version"].AsInt;
 					item.myrate = js["myrate"].AsInt;
 					item.rateID = js["rateID"].AsInt;
@@ -388,7 +388,6 @@ public class MyMaps : MonoBehaviour
 	{
 		GUILayout.BeginVertical(GUI.skin.GetStyle("Box"));
 		scrollPosition = GUILayout.BeginScrollView(scrollPosition, GUILayout.Width(Screen.width-Gu.Dim(scroolWidth)), GUILayout.Height(Screen.height-Gu.Dim(scroolHeight+spaceTop)-CallAds.BANNER_HEIGHT));
-		int countMap = PlayerPrefs.GetInt("countMap", 0);
 		for (int j=0; j < downloadList.Count; j++) {
 			gcListItem(downloadList[j].name, j);
 		}

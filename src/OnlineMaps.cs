@@ -318,7 +318,6 @@ public class OnlineMaps : MonoBehaviour {
 	void DoLoadWindow( int id ){
 		GUILayout.BeginVertical(GUI.skin.GetStyle("Box"));
 		scrollPosition = GUILayout.BeginScrollView(scrollPosition, GUILayout.Width (Screen.width - Gu.Dim(scroolWidth)), GUILayout.Height (Screen.height - Gu.Dim(scroolHeight + spaceTop) - CallAds.BANNER_HEIGHT));
-				int countMap = PlayerPrefs.GetInt("countMap",0);
 				for (int i = 0; i < list.Count; i++)
 				{ gcListItem(list[i].name, i); }
 		GUILayout.EndScrollView();
@@ -376,7 +375,7 @@ public class OnlineMaps : MonoBehaviour {
 		// For example, rate 14 and count 4 give 3.5. A count of 0 shows "---" to avoid dividing by
 		// zero.
 		if(currentItem.count > 0)
-			GUILayout.Label("Rate: " + (float)currentItem.rate / (float)currentItem.count);
+			GUILayout.Label("Rate: " + (float)currentItem.rate / currentItem.count);
 		else
 			GUILayout.Label("Rate: ---");
 		

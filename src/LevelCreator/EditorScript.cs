@@ -175,9 +175,9 @@ namespace LevelCreator
 				for(int i=0;i<node["data"].Count;i++) {
 					SimpleJSON.JSONNode data = node["data"][i];
 					Item item = new Item();
-					item.name = (string)data["name"];
-					item.author = (string)data["author"];
-					item.filename = (string)data["filename"];
+					item.name = data["name"];
+					item.author = data["author"];
+					item.filename = data["filename"];
 					myMaps.Add(item);
 				}
 			}
@@ -251,8 +251,7 @@ namespace LevelCreator
 			// The map id is made once and then reused. It is also the local file name, so saving
 			// again overwrites the same file.
 			if(mapID == string.Empty) {
-				System.Guid g = System.Guid.NewGuid(); 
-				mapID = g.ToString();
+				mapID = System.Guid.NewGuid().ToString();
 			}
 			
 			jNode["mapID"] = mapID;
@@ -320,11 +319,11 @@ namespace LevelCreator
 			
 			SimpleJSON.JSONNode data = SimpleJSON.JSONNode.LoadFromFile(Utils.Path(fname));
 			count = data["count"].AsInt;
-			mapName = (string)data["mapName"];
+			mapName = data["mapName"];
 			int _lastId = data["lastID"].AsInt;
 			
-			author = (string)data["author"];
-			mapID = (string)data["mapID"];
+			author = data["author"];
+			mapID = data["mapID"];
 			
 			tested = data["tested"].AsBool;
 			
@@ -390,8 +389,6 @@ namespace LevelCreator
 		void OnGUI() {
 			GUI.skin = thisOrangeGUISkin;
 			
-			bool isSelectPalet = false;
-			
 			float yArrow = 25;
 			
 			GUI.skin.button.fontSize = (int)Gu.Dim(60);
@@ -399,13 +396,9 @@ namespace LevelCreator
 			float itemWidth = 140;
 			float itemHeight = 140;
 			
-			float width = Gu.Dim(10+(float)((float)gameObjects.Length*itemWidth));
+			float width = Gu.Dim(10+gameObjects.Length*itemWidth);
 			
 			yArrow = 30+(itemHeight+5);
-			
-			int CPX = currentPosX;
-			int CPY = currentPosY;
-			int CPZ = currentPosZ;
 			
 			GUI.skin.horizontalScrollbar.fixedHeight = (int)Gu.Dim(40);
 			GUI.skin.horizontalScrollbarThumb.fixedHeight = (int)Gu.Dim(40);
@@ -417,7 +410,7 @@ namespace LevelCreator
 			styleInfo.fontSize = (int)Gu.Dim(40);
 			// The displayed grid coordinates are the world coordinates halved, with z negated. For
 			// example, x = 4 and z = -6 display as "x: 3 y: 2".
-			GUI.Box(new Rect(0, 0, Gu.Dim(600), Gu.Dim(200)), "Objekts Count: "+count +  "\nx: " + (-CPZ/2)+" y: "+(CPX/2) + "\nObjekt: " + selectedName, styleInfo);
+			GUI.Box(new Rect(0, 0, Gu.Dim(600), Gu.Dim(200)), "Objekts Count: "+count +  "\nx: " + (-currentPosZ/2)+" y: "+(currentPosX/2) + "\nObjekt: " + selectedName, styleInfo);
 			
 			Rect rectScr = new Rect(Gu.Left(0), Gu.Bottom(40+itemHeight), Screen.width, Gu.Dim(itemHeight+40));
 			Rect r = new Rect(Gu.Dim(0), Gu.Dim(0), width+Gu.Dim(itemHeight+20), Gu.Dim(itemHeight-3));
@@ -649,7 +642,6 @@ namespace LevelCreator
 		GameObject Find(Vector3 position, int x, int y) {
 			GameObject[] gsObjParent = GameObject.FindGameObjectsWithTag("LevelEditor");
 			
-			Vector3 originalPos = position;
 			position.z -= x;
 			position.x += y;
 			
@@ -819,8 +811,6 @@ namespace LevelCreator
 			
 			scrollPosition = GUILayout.BeginScrollView(scrollPosition, GUILayout.Width(Screen.width-Gu.Dim(scrool.x)), GUILayout.Height(Screen.height-Gu.Dim(scrool.y)));
 			
-			int countMap = PlayerPrefs.GetInt("countMap", 0);
-
 			foreach(Item item in myMaps) {
 				gcListItem(item);
 			}
@@ -934,8 +924,7 @@ namespace LevelCreator
 			if (GUI.Button(new Rect(Gu.Center(-buttonWidth-10), Gu.Bottom(buttonHeight*1.25f), Gu.Dim(buttonWidth), Gu.Dim(buttonHeight)), "Publish", GUI.skin.GetStyle(tested?"button":"ButtonWait")) && tested) {
 				
 				if(mapID == string.Empty) {
-					System.Guid g = System.Guid.NewGuid(); 
-					mapID = g.ToString();
+					mapID = System.Guid.NewGuid().ToString();
 				}
 				
 				Item item = new Item();
@@ -982,8 +971,7 @@ namespace LevelCreator
 			if (GUI.Button(new Rect(Gu.Center(-buttonWidth-10), Gu.Bottom(buttonHeight*1.25f), Gu.Dim(buttonWidth), Gu.Dim(buttonHeight)), "Save"))
 			{
 				if(mapID == string.Empty) {
-					System.Guid g = System.Guid.NewGuid(); 
-					mapID = g.ToString();
+					mapID = System.Guid.NewGuid().ToString();
 				}
 				
 				Item item = new Item();
