@@ -787,7 +787,6 @@ public class OnlineMaps : MonoBehaviour {
 			print("Exception: " + e);
 			loadingError = true;
 			downloading = false;
-			loadingError = true;
 		}
     }   
 	
@@ -870,7 +869,6 @@ public class OnlineMaps : MonoBehaviour {
 	        	Debug.Log("WWW Error: "+ www.error);
 				loadingError = true;
 				downloading = false;
-				loadingError = true;
 				loading = false;
 	        }    
 		}
@@ -878,7 +876,6 @@ public class OnlineMaps : MonoBehaviour {
 			print("Exception: " + e);
 			loadingError = true;
 			downloading = false;
-			loadingError = true;
 			loading = false;
 		}
     } 
