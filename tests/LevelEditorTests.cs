@@ -21,7 +21,7 @@ public class LevelEditorTests
 	}
 
 	[Fact]
-	public void J6_PaletteHoldsTheLoadedPiecesAndPickingOneShowsItOnThePlaceButton()
+	public void PaletteHoldsTheLoadedPiecesAndPickingOneShowsItOnThePlaceButton()
 	{
 		string screen = player.Run("click Tree");
 		Assert.DoesNotContain("button \"?\"", screen);
@@ -30,7 +30,7 @@ public class LevelEditorTests
 	}
 
 	[Fact]
-	public void J7_ArrowsMoveTheCursorTwoUnitsATapOrEveryElevenHeldFramesWithinTheArea()
+	public void ArrowsMoveTheCursorTwoUnitsATapOrEveryElevenHeldFramesWithinTheArea()
 	{
 		Assert.Contains("x: 0 y: 1", player.Run("click arrayTop"));
 		Assert.Contains("x: -2 y: 1\nObjekt: NULL", player.Run("hold arrayLeft 22"));
@@ -41,7 +41,7 @@ public class LevelEditorTests
 	}
 
 	[Fact]
-	public void J8_PlaceReplacesDeleteKeepsStartAndFinishRotateTurnsAQuarter()
+	public void PlaceReplacesDeleteKeepsStartAndFinishRotateTurnsAQuarter()
 	{
 		player.Do("click Tree\nclick Tree#2");
 		Assert.Equal(2, GameObject.Find("Tree").GetComponent<LevelCreator.GameObjectItem>().currentId);
@@ -58,7 +58,7 @@ public class LevelEditorTests
 	}
 
 	[Fact]
-	public void J9_MoveGrabsThePieceTintsItAndItFollowsTheCursorUntilLetGo()
+	public void MoveGrabsThePieceTintsItAndItFollowsTheCursorUntilLetGo()
 	{
 		player.Do("click imgMove0\nclick arrayTop");
 		GameObject start = GameObject.Find("start");
@@ -70,7 +70,7 @@ public class LevelEditorTests
 	}
 
 	[Fact]
-	public void J10_SaveWritesTheMapAndTheIndexWithNamesCutTo15()
+	public void SaveWritesTheMapAndTheIndexWithNamesCutTo15()
 	{
 		player.Do("click imgMenu0\nclick Save\ntype 1 A name that is too long\ntype 2 Author\nclick Save");
 		JSONNode index = Map("myMaps.bin")["data"][0];
@@ -81,7 +81,7 @@ public class LevelEditorTests
 	}
 
 	[Fact]
-	public void J11_OpenRebuildsTheSavedMapKeepingCidAndLastId()
+	public void OpenRebuildsTheSavedMapKeepingCidAndLastId()
 	{
 		Assert.Contains("There are no maps.", player.Do("click imgMenu0\nclick Open"));
 		player.Do("click Cancel\nclick Cancel\nclick Tree\nclick arrayTop\nclick Tree#2\nclick imgRotate0\nclick arrayTop\nclick Tree#2");
@@ -97,7 +97,7 @@ public class LevelEditorTests
 	}
 
 	[Fact]
-	public void J12_NewReloadsABlankEditorExitLeavesCancelCloses()
+	public void NewReloadsABlankEditorExitLeavesCancelCloses()
 	{
 		player.Do("click Tree\nclick arrayTop\nclick Tree#2");
 		Assert.Contains("Objekts Count: 2\nx: 0 y: 0", player.Do("click imgMenu0\nclick New"));
@@ -106,7 +106,7 @@ public class LevelEditorTests
 	}
 
 	[Fact]
-	public void J13_TestMapSavesTestJsonAndTheNextEditorStartRebuildsItOnce()
+	public void TestMapSavesTestJsonAndTheNextEditorStartRebuildsItOnce()
 	{
 		player.Do("click Tree\nclick arrayTop\nclick Tree#2\nclick imgMenu0");
 		Assert.Contains("loaded scene levelEditorTest", player.Run("click Test Map"));

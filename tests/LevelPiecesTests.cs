@@ -17,7 +17,7 @@ public class LevelPiecesTests
 	}
 
 	[Fact]
-	public void J24_SensorStaysOnWallsAndLocksWithoutTheKeyHoldsALockItHasTheKeyFor()
+	public void SensorStaysOnWallsAndLocksWithoutTheKeyHoldsALockItHasTheKeyFor()
 	{
 		RabbitCol up = Get<RabbitCol>("sensorUP");
 		player.Run("move Rabbit 9 0 0");
@@ -56,7 +56,7 @@ public class LevelPiecesTests
 	}
 
 	[Fact]
-	public void J25_RotataStepsTheTypeAndTurnsTheStoneAQuarterAtItsSpeed()
+	public void RotataStepsTheTypeAndTurnsTheStoneAQuarterAtItsSpeed()
 	{
 		RotateStone stone = Get<RotateStone>("stone");
 		player.Run("call stone Rotata");
@@ -78,7 +78,7 @@ public class LevelPiecesTests
 	}
 
 	[Fact]
-	public void J26_PlatformBeltScrollsAndRotateSwapsDirectionAndTurnsHalf()
+	public void PlatformBeltScrollsAndRotateSwapsDirectionAndTurnsHalf()
 	{
 		Material belt = Get<Renderer>("Plane").material;
 		float before = belt.mainTextureOffset.y, t = Time.time;
@@ -94,7 +94,7 @@ public class LevelPiecesTests
 	}
 
 	[Fact]
-	public void J27_StarSpinsNinetyDegreesASecond()
+	public void StarSpinsNinetyDegreesASecond()
 	{
 		Transform star = GameObject.Find("star").transform;
 		float before = star.localEulerAngles.y, t = Time.time;

@@ -5,7 +5,7 @@ using Xunit;
 public class MyMapsTests
 {
 	[Fact]
-	public void J22_ListsTheDownloadedMapsWithTheirRatings()
+	public void ListsTheDownloadedMapsWithTheirRatings()
 	{
 		using (Online o = new Online())
 		{
@@ -22,7 +22,7 @@ public class MyMapsTests
 	}
 
 	[Fact]
-	public void J23_DetailsPlayRateReportDeleteAndBack()
+	public void DetailsPlayRateReportDeleteAndBack()
 	{
 		using (Online o = new Online())
 		{

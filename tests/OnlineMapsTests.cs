@@ -20,7 +20,7 @@ public class OnlineMapsTests
 	}
 
 	[Fact]
-	public void J14_PublishRefusesAnUntestedMapSendsATestedOneAndShowsTheServersErrors()
+	public void PublishRefusesAnUntestedMapSendsATestedOneAndShowsTheServersErrors()
 	{
 		using (Online o = new Online())
 		{
@@ -66,7 +66,7 @@ public class OnlineMapsTests
 	}
 
 	[Fact]
-	public void J15_ListPagesByHundredSortsAndSaysErrorWithoutAServer()
+	public void ListPagesByHundredSortsAndSaysErrorWithoutAServer()
 	{
 		using (Online o = new Online())
 		{
@@ -92,7 +92,7 @@ public class OnlineMapsTests
 	}
 
 	[Fact]
-	public void J16_DetailsDownloadAndUpdateAfterARepublish()
+	public void DetailsDownloadAndUpdateAfterARepublish()
 	{
 		using (Online o = new Online())
 		{
@@ -114,7 +114,7 @@ public class OnlineMapsTests
 	}
 
 	[Fact]
-	public void J17_PlayStoresTheMapAndTheWayBackThenLoadsTheOnlineLevel()
+	public void PlayStoresTheMapAndTheWayBackThenLoadsTheOnlineLevel()
 	{
 		using (Online o = new Online())
 		{
@@ -129,7 +129,7 @@ public class OnlineMapsTests
 	}
 
 	[Fact]
-	public void J18_RateIsSentShownAndKeptAndTheDownloadStaysOnce()
+	public void RateIsSentShownAndKeptAndTheDownloadStaysOnce()
 	{
 		using (Online o = new Online())
 		{
@@ -147,7 +147,7 @@ public class OnlineMapsTests
 	}
 
 	[Fact]
-	public void J19_ReportIsSentInBase64OnlyWithBothFieldsFilled()
+	public void ReportIsSentInBase64OnlyWithBothFieldsFilled()
 	{
 		using (Online o = new Online())
 		{
@@ -166,7 +166,7 @@ public class OnlineMapsTests
 	}
 
 	[Fact]
-	public void J20_DeleteAsksThenOkRemovesTheFileAndEntryCancelKeepsThem()
+	public void DeleteAsksThenOkRemovesTheFileAndEntryCancelKeepsThem()
 	{
 		using (Online o = new Online())
 		{
@@ -181,7 +181,7 @@ public class OnlineMapsTests
 	}
 
 	[Fact]
-	public void J21_BackAndEscapeStepBackOneScreen()
+	public void BackAndEscapeStepBackOneScreen()
 	{
 		using (Online o = new Online())
 		{

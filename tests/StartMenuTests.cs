@@ -5,7 +5,7 @@ using Xunit;
 public class StartMenuTests
 {
 	[Fact]
-	public void J1_FirstStartMakesTheUserIdLaterStartsKeepIt()
+	public void FirstStartMakesTheUserIdLaterStartsKeepIt()
 	{
 		string data = Temp.Dir();
 		Player player = new Player(data);
@@ -22,7 +22,7 @@ public class StartMenuTests
 	}
 
 	[Fact]
-	public void J2_MenuButtonsLoadTheirScenesAndOpenTheStore()
+	public void MenuButtonsLoadTheirScenesAndOpenTheStore()
 	{
 		Player player = new Player(Temp.Dir());
 		player.Run("load StartMenu");
@@ -34,7 +34,7 @@ public class StartMenuTests
 	}
 
 	[Fact]
-	public void J3_SoundButtonFlipsTheSavedPrefAndItsTexture()
+	public void SoundButtonFlipsTheSavedPrefAndItsTexture()
 	{
 		string data = Temp.Dir();
 		Player player = new Player(data);
@@ -46,7 +46,7 @@ public class StartMenuTests
 	}
 
 	[Fact]
-	public void J4_FacebookOpensTheAppPageThenTheWebPageUnlessPaused()
+	public void FacebookOpensTheAppPageThenTheWebPageUnlessPaused()
 	{
 		Player player = new Player(Temp.Dir());
 		player.Run("load StartMenu");
@@ -63,7 +63,7 @@ public class StartMenuTests
 	}
 
 	[Fact]
-	public void J5_TapOnTheStartButtonLoadsTheLevelSelectElsewhereNothing()
+	public void TapOnTheStartButtonLoadsTheLevelSelectElsewhereNothing()
 	{
 		Player player = new Player(Temp.Dir());
 		player.Run("load StartMenu");
